@@ -196,7 +196,7 @@ public sealed class SaveDataSerializer : TypeModel
 	}
 	protected override int GetKeyImpl(System.Type type)
 	=> ((System.Collections.IList)knownTypes).IndexOf(type);
-	protected internal override void Serialize(int key, object value, ProtoWriter dest)
+	protected override void Serialize(int key, object value, ProtoWriter dest)
 	{
 		switch (key)
 		{
@@ -206,7 +206,7 @@ public sealed class SaveDataSerializer : TypeModel
 			case 3: Write((KeyValuePair<string, bool>)value, dest); break;
 		}
 	}
-	protected internal override object Deserialize(int key, object value, ProtoReader source)
+	protected override object Deserialize(int key, object value, ProtoReader source)
 	{
 		switch (key)
 		{
