@@ -15,7 +15,7 @@ public sealed class SaveDataSerializer : TypeModel
 	{
 		// Only the exact type is accepted; a subclass instance throws rather than being written as
 		// its base.
-		if ((object)obj.GetType() != (object)typeof(GameItemCountData)) ThrowUnexpectedSubtype(typeof(GameItemCountData), obj.GetType());
+		if (obj.GetType() != typeof(GameItemCountData)) ThrowUnexpectedSubtype(typeof(GameItemCountData), obj.GetType());
 		{
 			var list = obj.itemCounts;
 			if (list != null)
@@ -71,7 +71,7 @@ public sealed class SaveDataSerializer : TypeModel
 	}
 	private static void Write(GameItemUnlockData obj, ProtoWriter writer)
 	{
-		if ((object)obj.GetType() != (object)typeof(GameItemUnlockData)) ThrowUnexpectedSubtype(typeof(GameItemUnlockData), obj.GetType());
+		if (obj.GetType() != typeof(GameItemUnlockData)) ThrowUnexpectedSubtype(typeof(GameItemUnlockData), obj.GetType());
 		{
 			var list = obj.itemUnlocks;
 			if (list != null)
