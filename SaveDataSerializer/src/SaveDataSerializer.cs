@@ -16,21 +16,19 @@ public sealed class SaveDataSerializer : TypeModel
 		// Only the exact type is accepted; a subclass instance throws rather than being written as
 		// its base.
 		if (obj.GetType() != typeof(GameItemCountData)) ThrowUnexpectedSubtype(typeof(GameItemCountData), obj.GetType());
+		var list = obj.itemCounts;
+		if (list != null)
 		{
-			var list = obj.itemCounts;
-			if (list != null)
+			foreach (var item in list)
 			{
-				foreach (var item in list)
-				{
-					// Each dictionary entry is written as a repeated field 1, holding a
-					// length-prefixed nested message. A null dictionary writes no field at all.
-					ProtoWriter.WriteFieldHeader(1, WireType.String, writer);
-					var token = ProtoWriter.StartSubItem(null, writer);
-					Write(item, writer);
-					ProtoWriter.EndSubItem(token, writer);
-				}
+				// Each dictionary entry is written as a repeated field 1, holding a
+				// length-prefixed nested message. A null dictionary writes no field at all.
+				ProtoWriter.WriteFieldHeader(1, WireType.String, writer);
+				var token = ProtoWriter.StartSubItem(null, writer);
+				Write(item, writer);
+				ProtoWriter.EndSubItem(token, writer);
 			}
-		};
+		}
 	}
 	private static GameItemCountData Read(GameItemCountData obj, ProtoReader reader)
 	{
@@ -72,19 +70,17 @@ public sealed class SaveDataSerializer : TypeModel
 	private static void Write(GameItemUnlockData obj, ProtoWriter writer)
 	{
 		if (obj.GetType() != typeof(GameItemUnlockData)) ThrowUnexpectedSubtype(typeof(GameItemUnlockData), obj.GetType());
+		var list = obj.itemUnlocks;
+		if (list != null)
 		{
-			var list = obj.itemUnlocks;
-			if (list != null)
+			foreach (var item in list)
 			{
-				foreach (var item in list)
-				{
-					ProtoWriter.WriteFieldHeader(1, WireType.String, writer);
-					var token = ProtoWriter.StartSubItem(null, writer);
-					Write(item, writer);
-					ProtoWriter.EndSubItem(token, writer);
-				}
+				ProtoWriter.WriteFieldHeader(1, WireType.String, writer);
+				var token = ProtoWriter.StartSubItem(null, writer);
+				Write(item, writer);
+				ProtoWriter.EndSubItem(token, writer);
 			}
-		};
+		}
 	}
 	private static GameItemUnlockData Read(GameItemUnlockData obj, ProtoReader reader)
 	{
@@ -119,20 +115,14 @@ public sealed class SaveDataSerializer : TypeModel
 	}
 	private static void Write(KeyValuePair<string, int> obj, ProtoWriter writer)
 	{
+		// A null key is left out, but the value is always written, even when it is 0.
+		if (obj.Key != null)
 		{
-			System.String tmp;
-			// A null key is left out, but the value is always written, even when it is 0.
-			if ((tmp = obj.Key) != null)
-			{
-				ProtoWriter.WriteFieldHeader(1, WireType.String, writer);
-				ProtoWriter.WriteString(tmp, writer);
-			}
-		};
-		{
-			int tmp = obj.Value;
-			ProtoWriter.WriteFieldHeader(2, WireType.Variant, writer);
-			ProtoWriter.WriteInt32(tmp, writer);
-		};
+			ProtoWriter.WriteFieldHeader(1, WireType.String, writer);
+			ProtoWriter.WriteString(obj.Key, writer);
+		}
+		ProtoWriter.WriteFieldHeader(2, WireType.Variant, writer);
+		ProtoWriter.WriteInt32(obj.Value, writer);
 	}
 	private static KeyValuePair<string, int> Read(KeyValuePair<string, int> obj, ProtoReader reader)
 	{
@@ -159,19 +149,13 @@ public sealed class SaveDataSerializer : TypeModel
 	}
 	private static void Write(KeyValuePair<string, bool> obj, ProtoWriter writer)
 	{
+		if (obj.Key != null)
 		{
-			System.String tmp;
-			if ((tmp = obj.Key) != null)
-			{
-				ProtoWriter.WriteFieldHeader(1, WireType.String, writer);
-				ProtoWriter.WriteString(tmp, writer);
-			}
-		};
-		{
-			bool tmp = obj.Value;
-			ProtoWriter.WriteFieldHeader(2, WireType.Variant, writer);
-			ProtoWriter.WriteBoolean(tmp, writer);
-		};
+			ProtoWriter.WriteFieldHeader(1, WireType.String, writer);
+			ProtoWriter.WriteString(obj.Key, writer);
+		}
+		ProtoWriter.WriteFieldHeader(2, WireType.Variant, writer);
+		ProtoWriter.WriteBoolean(obj.Value, writer);
 	}
 	private static KeyValuePair<string, bool> Read(KeyValuePair<string, bool> obj, ProtoReader reader)
 	{
