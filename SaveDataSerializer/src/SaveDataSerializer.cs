@@ -10,7 +10,7 @@ public sealed class SaveDataSerializer : TypeModel
 	/// The position of each type here is its key, and Serialize and Deserialize switch on those
 	/// same numbers, so reordering or inserting entries breaks the mapping.
 	/// </summary>
-	private readonly System.Type[] knownTypes = new System.Type[] { typeof(GameItemCountData), typeof(GameItemUnlockData), typeof(KeyValuePair<string, int>), typeof(KeyValuePair<string, bool>) };
+	private readonly Type[] knownTypes = new Type[] { typeof(GameItemCountData), typeof(GameItemUnlockData), typeof(KeyValuePair<string, int>), typeof(KeyValuePair<string, bool>) };
 	private static void Write(GameItemCountData obj, ProtoWriter writer)
 	{
 		// Only the exact type is accepted; a subclass instance throws rather than being written as
@@ -178,8 +178,8 @@ public sealed class SaveDataSerializer : TypeModel
 		}
 		return new KeyValuePair<string, bool>(k, v);
 	}
-	protected override int GetKeyImpl(System.Type type)
-	=> ((System.Collections.IList)knownTypes).IndexOf(type);
+	protected override int GetKeyImpl(Type type)
+	=> Array.IndexOf(knownTypes, type);
 	protected override void Serialize(int key, object value, ProtoWriter dest)
 	{
 		switch (key)
